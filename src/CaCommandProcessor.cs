@@ -71,7 +71,7 @@ partial class CaCommandProcessor : IDisposable
     public bool IsValidPresetFolder(string folder)
     {
         // Get the folder name
-        int lastSep = folder.LastIndexOf('\\');
+        int lastSep = folder.LastIndexOf(Path.DirectorySeparatorChar);
         string folderName;
         if (lastSep >= 0)
         {
@@ -154,11 +154,11 @@ partial class CaCommandProcessor : IDisposable
         {
             // m_FolderName keeps the root folder. Only its Presets subfolder has to exist for the
             // check to pass.
-            m_FolderName = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Arturia";
+            m_FolderName = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + Path.DirectorySeparatorChar + "Arturia";
         }
 
         // Verify the folder exists
-        if (Directory.Exists(m_FolderName + @"\Presets") == true)
+        if (Directory.Exists(m_FolderName + Path.DirectorySeparatorChar + "Presets") == true)
         {
             return true;
         }
@@ -173,7 +173,7 @@ partial class CaCommandProcessor : IDisposable
     /// </summary>
     public string GetFileName(string fileName)
     {
-        int lastSep = fileName.LastIndexOf('\\');
+        int lastSep = fileName.LastIndexOf(Path.DirectorySeparatorChar);
         if (lastSep >= 0)
         {
             return fileName.Substring(lastSep + 1);
@@ -188,7 +188,7 @@ partial class CaCommandProcessor : IDisposable
         for (int i = 0; i < subFolders.Length; i++)
         {
             // Get the user folder path
-            string userFolder = subFolders[i] + @"\User";    // User folder is a special case
+            string userFolder = subFolders[i] + Path.DirectorySeparatorChar + "User";    // User folder is a special case
 
             // Verify it exists
             if (Directory.Exists(userFolder) == true)
@@ -239,7 +239,7 @@ partial class CaCommandProcessor : IDisposable
         {
             // Ignore User and Tutorials (special case)
             string f = subFolders[i];
-            int lastSep = f.LastIndexOf('\\');
+            int lastSep = f.LastIndexOf(Path.DirectorySeparatorChar);
             string folderName;
             if (lastSep >= 0)
             {
@@ -275,7 +275,7 @@ partial class CaCommandProcessor : IDisposable
             if (m_Presets.ContainsKey(presetFile) == true)
             {
                 // Get the fileName
-                int lastSep = presetFile.LastIndexOf('\\');
+                int lastSep = presetFile.LastIndexOf(Path.DirectorySeparatorChar);
                 string presetFileName;
                 if (lastSep >= 0)
                 {
@@ -319,7 +319,7 @@ partial class CaCommandProcessor : IDisposable
                         if (pUser != null)
                         {
                             // Got both presetFiles from the database,next get the presetFile name
-                            lastSep = userPresetFile.LastIndexOf('\\');
+                            lastSep = userPresetFile.LastIndexOf(Path.DirectorySeparatorChar);
                             string userPresetFileName;
                             if (lastSep >= 0)
                             {
@@ -382,7 +382,7 @@ partial class CaCommandProcessor : IDisposable
             // Check it isn't in the ignore list
             if (ignorePresets != null)
             {
-                int lastSep = presetFile.LastIndexOf('\\');
+                int lastSep = presetFile.LastIndexOf(Path.DirectorySeparatorChar);
                 string presetFileName;
                 if (lastSep >= 0)
                 {
@@ -397,7 +397,7 @@ partial class CaCommandProcessor : IDisposable
                 foreach (string ignorePresetFile in ignorePresets)
                 {
                     // Find the presetFile name
-                    int lastSep2 = ignorePresetFile.LastIndexOf('\\');
+                    int lastSep2 = ignorePresetFile.LastIndexOf(Path.DirectorySeparatorChar);
                     string ignorePresetFileName;
                     if (lastSep2 >= 0)
                     {
@@ -439,7 +439,7 @@ partial class CaCommandProcessor : IDisposable
         {
             // Ignore User and Tutorials (special case)
             string f = subFolders[i];
-            int lastSep = f.LastIndexOf('\\');
+            int lastSep = f.LastIndexOf(Path.DirectorySeparatorChar);
             string folderName;
             if (lastSep >= 0)
             {
@@ -476,7 +476,7 @@ partial class CaCommandProcessor : IDisposable
             if (m_Presets.ContainsKey(presetFile) == true)
             {
                 // Get the fileName
-                int lastSep = presetFile.LastIndexOf('\\');
+                int lastSep = presetFile.LastIndexOf(Path.DirectorySeparatorChar);
                 string presetFileName;
                 if (lastSep >= 0)
                 {
