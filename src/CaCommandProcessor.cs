@@ -55,7 +55,7 @@ partial class CaCommandProcessor : IDisposable
     {
         // Case-insensitive comparison under the current culture. Two strings that differ only in
         // case give true.
-        return (String.Compare(@string, @is, true) == 0 ? 1 : 0) != 0;
+        return String.Compare(@string, @is, true) == 0;
     }
 
     public bool StringEndsWith(string @string, string endsWith)
@@ -83,13 +83,11 @@ partial class CaCommandProcessor : IDisposable
         }
 
         // Check for those that should be skipped
-        if ((String.Compare(folderName, "User", true) == 0 ? 1 : 0) == 0)
+        if (String.Compare(folderName, "User", true) != 0)
         {
-            string s = "tmp";
-            if ((String.Compare(folderName, s, true) == 0 ? 1 : 0) == 0)
+            if (String.Compare(folderName, "tmp", true) != 0)
             {
-                string s2 = "FactoryEdit";
-                if ((String.Compare(folderName, s2, true) == 0 ? 1 : 0) == 0)
+                if (String.Compare(folderName, "FactoryEdit", true) != 0)
                 {
                     return true;
                 }
@@ -249,10 +247,9 @@ partial class CaCommandProcessor : IDisposable
             {
                 folderName = f;
             }
-            if ((String.Compare(folderName, "User", true) == 0 ? 1 : 0) == 0)
+            if (String.Compare(folderName, "User", true) != 0)
             {
-                string s2 = "Tutorials";
-                if ((String.Compare(folderName, s2, true) == 0 ? 1 : 0) == 0)
+                if (String.Compare(folderName, "Tutorials", true) != 0)
                 {
                     ScanForPresetDuplicates(f, userPresets, duplicates, numPresets);
                 }
@@ -449,10 +446,9 @@ partial class CaCommandProcessor : IDisposable
             {
                 folderName = f;
             }
-            if ((String.Compare(folderName, "User", true) == 0 ? 1 : 0) == 0)
+            if (String.Compare(folderName, "User", true) != 0)
             {
-                string s2 = "Tutorials";
-                if ((String.Compare(folderName, s2, true) == 0 ? 1 : 0) == 0)
+                if (String.Compare(folderName, "Tutorials", true) != 0)
                 {
                     ScanForUnfavourites(f, unfavoured, numPresets);
                 }
