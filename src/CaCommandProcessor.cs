@@ -38,15 +38,14 @@ partial class CaCommandProcessor : IDisposable
     unsafe sqlite3 *m_db;           // Sqllite database pointer
 
     /// <summary>
-    /// Takes a copy first and nulls the field after closing. A second call then does nothing, so
-    /// Dispose can run more than once.
+    /// Nulls the field after closing. A second call then does nothing, so Dispose can run more
+    /// than once.
     /// </summary>
     private unsafe void CloseDatabase()
     {
-        sqlite3 *db = m_db;
-        if (db != null)
+        if (m_db != null)
         {
-            SqliteCS_API.sqlite3_close(db);
+            SqliteCS_API.sqlite3_close(m_db);
             m_db = null;
         }
     }
@@ -99,13 +98,12 @@ partial class CaCommandProcessor : IDisposable
 
     public void UpdateOperationStatus()
     {
-        DateTime dtStart = DateTime.Now;
-        DateTime dtEnd = dtStart;
+        DateTime now = DateTime.Now;
         // Rate limit of half a second. While m_LastStatusUpdate still holds its default value, the
         // first call always writes.
-        if ((dtEnd - m_LastStatusUpdate).TotalSeconds > 0.5)
+        if ((now - m_LastStatusUpdate).TotalSeconds > 0.5)
         {
-            m_LastStatusUpdate = dtEnd;
+            m_LastStatusUpdate = now;
             // Every text is 11 characters ending in a carriage return, so the next write
             // overwrites the line in place. This default covers stage 0.
             string pStr = "Working    \r";
