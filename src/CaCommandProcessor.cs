@@ -50,16 +50,16 @@ partial class CaCommandProcessor : IDisposable
         }
     }
 
-    public bool StringIs(string @string, string @is)
+    public bool StringIs(string text, string other)
     {
         // Case-insensitive comparison under the current culture. Two strings that differ only in
         // case give true.
-        return String.Compare(@string, @is, true) == 0;
+        return String.Compare(text, other, true) == 0;
     }
 
-    public bool StringEndsWith(string @string, string endsWith)
+    public bool StringEndsWith(string text, string endsWith)
     {
-        return @string.EndsWith(endsWith, StringComparison.OrdinalIgnoreCase);
+        return text.EndsWith(endsWith, StringComparison.OrdinalIgnoreCase);
     }
 
     /// <summary>
@@ -195,9 +195,9 @@ partial class CaCommandProcessor : IDisposable
                 {
                     // For each presetFile in the folder
                     string[] presetFiles = Directory.GetFiles(userSubFolders[j], "*.*");
-                    for (int ida = 0; ida < presetFiles.Length; ida++)
+                    for (int k = 0; k < presetFiles.Length; k++)
                     {
-                        string presetFile = presetFiles[ida];
+                        string presetFile = presetFiles[k];
 
                         // Dots are drawn only when verbose is off, so they never mix with the
                         // per-file lines.
@@ -536,12 +536,12 @@ partial class CaCommandProcessor : IDisposable
     }
 
     /// <summary>
-    /// The database is closed only when A_0 is true, which is the case on the path through
+    /// The database is closed only when disposing is true, which is the case on the path through
     /// Dispose().
     /// </summary>
-    protected virtual void Dispose(bool A_0)
+    protected virtual void Dispose(bool disposing)
     {
-        if (A_0)
+        if (disposing)
         {
             CloseDatabase();
         }
