@@ -15,7 +15,7 @@ class ArturiaPreset
     }
 
     /// <summary>
-    /// Stored as given. No lookup in the shown code goes through this value.
+    /// Stored as given. No lookup goes through this value.
     /// </summary>
     public string m_KeyId;        // KeyId in the database
     public string m_Name;         // Preset name

@@ -63,7 +63,7 @@ partial class CaCommandProcessor : IDisposable
     }
 
     /// <summary>
-    /// Only the last backslash-separated segment counts. "User", "tmp" and "FactoryEdit", in any
+    /// Only the last segment after a directory separator counts. "User", "tmp" and "FactoryEdit", in any
     /// case, are rejected and every other name is accepted. For example, "...\Presets\User" gives
     /// false.
     /// </summary>
@@ -164,8 +164,8 @@ partial class CaCommandProcessor : IDisposable
     } // CheckFolder
 
     /// <summary>
-    /// For example, "a\b\c.x" gives "c.x". A trailing backslash gives an empty string, and a path
-    /// without a backslash comes back unchanged.
+    /// For example, "a\b\c.x" gives "c.x". A trailing separator gives an empty string, and a path
+    /// without a separator comes back unchanged.
     /// </summary>
     public string GetFileName(string fileName)
     {
